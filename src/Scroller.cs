@@ -30,7 +30,7 @@ namespace JiJianRiLi
             Host.Controls.Add(bar);
             parent.Controls.Add(Host);
 
-            bar.Paint += (s, e) => DrawThumb();
+            bar.Paint += (s, e) => DrawThumb(e.Graphics);
             bar.MouseDown += BarDown;
             bar.MouseMove += BarMove;
             // Releasing the button ends the drag, and later moves are ignored.
@@ -40,6 +40,7 @@ namespace JiJianRiLi
 
         public void ApplyTheme(Theme t)
         {
+            theme = t;
             Host.BackColor = t.CBg;
             Content.BackColor = t.CBg;
             bar.BackColor = t.CBg;
@@ -87,29 +88,28 @@ namespace JiJianRiLi
             Update();
         }
 
-        void DrawThumb()
+        /// <summary>
+        /// Draws on the paint event's own Graphics: the bar is double-buffered, so drawing through
+        /// CreateGraphics would be covered by the buffer as it is shown.
+        /// </summary>
+        void DrawThumb(Graphics g)
         {
             if (!CanScroll) return;
-            Graphics g = bar.CreateGraphics();
-            try
-            {
-                g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-                g.Clear(theme.CBg);
-                // With offset 100, view 200, content 1000 and a bar 200px high, the thumb spans y
-                // 20 to 60.
-                float frac = (float)offset / (float)Content.Height;
-                float frac2 = (float)(offset + Host.ClientSize.Height) / (float)Content.Height;
-                float H = bar.ClientSize.Height;
-                // Below 20px the bar is cleared but no thumb is drawn.
-                if (H <= 20) return;
-                float y1 = Math.Max(1f, frac * H);
-                // The thumb is at least 26px tall and stops 1px above the bar's bottom edge.
-                float y2 = Math.Min(H - 1, Math.Max(y1 + 26f, frac2 * H));
-                using (var b = new SolidBrush(theme.CTextSub))
-                using (var p = RoundRect(1f, y1, 5f, y2, 2f))
-                    g.FillPath(b, p);
-            }
-            finally { g.Dispose(); }
+            g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+            g.Clear(theme.CBg);
+            // With offset 100, view 200, content 1000 and a bar 200px high, the thumb spans y
+            // 20 to 60.
+            float frac = (float)offset / (float)Content.Height;
+            float frac2 = (float)(offset + Host.ClientSize.Height) / (float)Content.Height;
+            float H = bar.ClientSize.Height;
+            // Below 20px the bar is cleared but no thumb is drawn.
+            if (H <= 20) return;
+            float y1 = Math.Max(1f, frac * H);
+            // The thumb is at least 26px tall and stops 1px above the bar's bottom edge.
+            float y2 = Math.Min(H - 1, Math.Max(y1 + 26f, frac2 * H));
+            using (var b = new SolidBrush(theme.CTextSub))
+            using (var p = RoundRect(1f, y1, 5f, y2, 2f))
+                g.FillPath(b, p);
         }
 
         void BarDown(object s, MouseEventArgs e) { dragging = true; dragY0 = e.Y; dragOff0 = offset; }
