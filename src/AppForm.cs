@@ -200,10 +200,12 @@ namespace JiJianRiLi
             return new Rectangle(idx % 7 * cw, S(HeadH + DowH) + idx / 7 * S(RowH), cw, S(RowH));
         }
 
+        string DayStr(int day) { return string.Format("{0:0000}-{1:00}-{2:00}", vy, vm, day); }
+
         string DayAt(Point p)
         {
             for (int day = 1; day <= DateTime.DaysInMonth(vy, vm); day++)
-                if (DayRect(day).Contains(p)) return string.Format("{0:0000}-{1:00}-{2:00}", vy, vm, day);
+                if (DayRect(day).Contains(p)) return DayStr(day);
             return null;
         }
 
@@ -227,8 +229,9 @@ namespace JiJianRiLi
             for (int day = 1; day <= DateTime.DaysInMonth(vy, vm); day++)
             {
                 Rectangle cell = DayRect(day);
-                string ds = string.Format("{0:0000}-{1:00}-{2:00}", vy, vm, day);
-                bool isSel = ds == SelectedDate, isToday = ds == today, weekend = cell.X / Math.Max(1, cw) >= 5;
+                string ds = DayStr(day);
+                // Saturday (6) and Sunday (0) are the days whose DayOfWeek divides by 6.
+                bool isSel = ds == SelectedDate, isToday = ds == today, weekend = (int)new DateTime(vy, vm, day).DayOfWeek % 6 == 0;
                 if (isSel || isToday)
                     using (GraphicsPath p = Scroller.RoundRect(cell.X + 3, cell.Y + 2, cell.Right - 3, cell.Bottom - 2, S(6)))
                     using (SolidBrush bg = new SolidBrush(isSel ? T.CAccent : T.CToday))
