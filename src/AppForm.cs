@@ -104,11 +104,8 @@ namespace JiJianRiLi
             T = ThemeSet.Get(name);
             ThemeName = T.Name;
             BackColor = T.CBg;
-            foreach (Control c in new Control[] { cal, schedHead, memoHead })
-            {
-                c.BackColor = T.CBg;
-                c.Invalidate();
-            }
+            // A new BackColor repaints each part, which reads T as it paints.
+            foreach (Control c in new Control[] { cal, schedHead, memoHead }) c.BackColor = T.CBg;
             schedList.ApplyTheme(T);
             memoList.ApplyTheme(T);
             RefreshSchedules();
@@ -435,13 +432,11 @@ namespace JiJianRiLi
             return row;
         }
 
+        /// <summary>＋：a new memo is an editor past the last one, scrolled into view.</summary>
         internal void AddMemo()
         {
-            memoBox = null;
-            editMemo = Data.Memos.Count;
-            RefreshMemos();
+            EditMemo(Data.Memos.Count);
             memoList.ScrollLines(1000);
-            memoBox.Focus();
         }
 
         void EditMemo(int i)
