@@ -56,11 +56,6 @@ namespace JiJianRiLi
         public void Update()
         {
             int vh = Host.ClientSize.Height;
-            if (!CanScroll) offset = 0;
-            int maxOff = Math.Max(0, Content.Height - vh);
-            if (offset > maxOff) offset = maxOff;
-            if (offset < 0) offset = 0;
-            Content.Left = 0; Content.Top = -offset;
             // Width leaves the 8px bar strip free but never drops below 60.
             Content.Width = Math.Max(60, Host.ClientSize.Width - 8);
             // 让内容 FLP 的布局高度覆盖最后一个可见子项
@@ -70,6 +65,11 @@ namespace JiJianRiLi
             // Content height follows the bottom of the lowest visible child, so hidden items never
             // add scroll range.
             if (Content.Height != realH) Content.Height = realH;
+            if (!CanScroll) offset = 0;
+            int maxOff = Math.Max(0, Content.Height - vh);
+            if (offset > maxOff) offset = maxOff;
+            if (offset < 0) offset = 0;
+            Content.Left = 0; Content.Top = -offset;
 
             bool sc = CanScroll;
             bar.Visible = sc;

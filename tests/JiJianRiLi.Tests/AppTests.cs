@@ -160,11 +160,17 @@ public class AppTests : IDisposable
     {
         Form f = Shown(new Form { ClientSize = new Size(200, 200) });
         Scroller sc = new Scroller(f, ThemeSet.Get(""));
-        sc.Content.Controls.Add(new Panel { Height = 1000 });
+        Panel item = new Panel { Height = 1000 };
+        sc.Content.Controls.Add(item);
         sc.Update();
         sc.ScrollLines(1000);
         Assert.Equal(sc.Host.ClientSize.Height - sc.Content.Height, sc.Content.Top);
         sc.ScrollLines(-1000);
+        Assert.Equal(0, sc.Content.Top);
+        // Content that shrinks below the view while scrolled down comes back to the top.
+        sc.ScrollLines(1000);
+        item.Height = 100;
+        sc.Update();
         Assert.Equal(0, sc.Content.Top);
     }
 
