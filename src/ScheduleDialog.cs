@@ -119,15 +119,15 @@ namespace JiJianRiLi
                 return icon;
             }
 
-            Label LTitle = Lab("标题"); eTitle = Txt(sched != null ? sched.Title : "", 220);
-            Label LDate = Lab("日期");
+            Lab("标题"); eTitle = Txt(sched != null ? sched.Title : "", 220);
+            Lab("日期");
             eDate = Txt(date, 150);
-            Label LTime = Lab("时间");
+            Lab("时间");
             eTime = Txt(time, 90);
-            Label LCat = Lab("分类"); cCat = Cb(Cats.List, sched != null ? sched.Category : "工作");
-            Label LAdv = Lab("提前提醒");
+            Lab("分类"); cCat = Cb(Cats.List, sched != null ? sched.Category : "工作");
+            Lab("提前提醒");
             cAdv = Cb(new[] { "0", "5", "10", "15", "30", "60", "120" }, sched != null ? sched.AdvanceMinutes.ToString() : "5");
-            Label LNote = Lab("备注");
+            Lab("备注");
             eNote = new TextBox
             {
                 Multiline = true, AcceptsReturn = true, WordWrap = true,
