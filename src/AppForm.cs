@@ -335,7 +335,7 @@ namespace JiJianRiLi
             schedHead.Invalidate();
             List<Schedule> day = Data.Schedules.FindAll(s => s.Date == SelectedDate);
             day.Sort((a, b) => string.CompareOrdinal(a.Time, b.Time));
-            Fill(schedList, day.ConvertAll(s => (Control)ScheduleRow(s)));
+            Fill(schedList, day.ConvertAll(s => ScheduleRow(s)));
         }
 
         /// <summary>时间 · 标题 · 分类 · ×。点 × 删除，点其他处编辑。</summary>

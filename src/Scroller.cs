@@ -99,8 +99,8 @@ namespace JiJianRiLi
             g.Clear(theme.CBg);
             // With offset 100, view 200, content 1000 and a bar 200px high, the thumb spans y
             // 20 to 60.
-            float frac = (float)offset / (float)Content.Height;
-            float frac2 = (float)(offset + Host.ClientSize.Height) / (float)Content.Height;
+            float frac = (float)offset / Content.Height;
+            float frac2 = (float)(offset + Host.ClientSize.Height) / Content.Height;
             float H = bar.ClientSize.Height;
             // Below 20px the bar is cleared but no thumb is drawn.
             if (H <= 20) return;
