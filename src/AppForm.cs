@@ -186,7 +186,7 @@ namespace JiJianRiLi
             int b = S(30), h = S(HeadH);
             if (i == 0) return new Rectangle(S(4), 0, b, h);
             if (i == 1) return new Rectangle(S(4) + b + S(96), 0, b, h);
-            return new Rectangle(cal.ClientSize.Width - S(4) - (5 - i) * b, 0, b, h);
+            return new Rectangle(cal.ClientSize.Width - S(4) - (HeadGlyphs.Length - i) * b, 0, b, h);
         }
 
         /// <summary>The cell of a day of the shown month, Monday first; painting and clicks both use it.</summary>
