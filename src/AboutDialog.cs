@@ -27,7 +27,7 @@ namespace JiJianRiLi
             Panel pnl = new Panel { Dock = DockStyle.Fill, BackColor = T.CBg };
             Controls.Add(pnl);
 
-            Label lbl = new Label { Text = "极简日历", Font = app.FDlgTitle, ForeColor = T.CText, BackColor = T.CBg,
+            Label lblTitle = new Label { Text = "极简日历", Font = app.FDlgTitle, ForeColor = T.CText, BackColor = T.CBg,
                 AutoSize = true, Location = new Point(20, 12) };
             // White backing keeps the code scannable on dark themes.
             PictureBox qr = new PictureBox
@@ -40,7 +40,7 @@ namespace JiJianRiLi
             };
             Label lblQr = new Label { Text = "微信扫码", Font = app.FDlgSmall, ForeColor = T.CTextSub, BackColor = T.CBg,
                 AutoSize = true, Location = new Point(238, 141) };
-            Label lblLine = new Label
+            Label lblHelp = new Label
             {
                 Text = "·  ◀ ▶ 今 切换月份，点日期选中\n" +
                        "·  日程：＋ 新建 · 点击改 · × 删\n" +
@@ -71,13 +71,13 @@ namespace JiJianRiLi
                 AutoSize = true, Location = new Point(20, 146) };
             Label lblVer = new Label { Text = "版本：V 1.0.0", Font = app.FDlgUi, ForeColor = T.CText, BackColor = T.CBg,
                 AutoSize = true, Location = new Point(20, 168) };
-            Label lblDon = new Label { Text = "支持作者：为爱发电，微信随喜（纯自愿，不影响使用）", Font = app.FDlgUi,
+            Label lblDonate = new Label { Text = "支持作者：为爱发电，微信随喜（纯自愿，不影响使用）", Font = app.FDlgUi,
                 ForeColor = T.CText, BackColor = T.CBg, AutoSize = true, Location = new Point(20, 194) };
-            Label lblUp = new Label { Text = "数据仅存本地，不弹更新打扰；如需升级，请访问作者网站。", Font = app.FDlgUi,
+            Label lblUpdate = new Label { Text = "数据仅存本地，不弹更新打扰；如需升级，请访问作者网站。", Font = app.FDlgUi,
                 ForeColor = T.CText, BackColor = T.CBg, AutoSize = true, Location = new Point(20, 216) };
             // All controls are absolutely placed inside the panel; the layout assumes the fixed
             // client size set above.
-            pnl.Controls.AddRange(new Control[] { lbl, lblLine, lblAuthor, lblThanks, lblVer, qr, lblQr, lblDon, lblUp });
+            pnl.Controls.AddRange(new Control[] { lblTitle, lblHelp, lblAuthor, lblThanks, lblVer, qr, lblQr, lblDonate, lblUpdate });
 
             KeyDown += (s, e) => { if (e.KeyCode == Keys.Escape) Close(); };
         }
